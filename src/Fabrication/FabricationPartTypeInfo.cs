@@ -6,7 +6,6 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Visual;
 
 namespace Fabrication
 {

@@ -2,7 +2,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Fabrication;
 using Autodesk.Revit.UI.Events;
 using Autodesk.Revit.WPFFramework;
-using Autodesk.Windows;
 using FabricationPartBrowser.Modules;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
