@@ -15,6 +15,21 @@ namespace FabricationPartBrowser
             this.DataContext = ViewModelStore.Instance.FabPartSwapOutServicesViewModel;
         }
 
+        private void UserControl_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+            ViewModelStore.Instance.FabPartSwapOutServicesViewModel.OnUserControlMouseLeaveCommand.Execute(sender);
+        }
+
+        private void SwapOutComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ViewModelStore.Instance.FabPartSwapOutServicesViewModel.OnSwapOutComboSelectionChangedCommand.Execute(sender);
+        }
+
+        private void SwapOutPartTypeListViewItem_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+            ViewModelStore.Instance.FabPartSwapOutServicesViewModel.OnInlineFittingsListViewItemMouseEnterCommand.Execute(sender);
+        }
+
         /// <summary>
         /// Perform the appropriate action when the size of the list view changes.
         /// </summary>

@@ -52,6 +52,21 @@ namespace FabricationPartBrowser
             e.Handled = true;
         }
 
+        private void SwapOutSizesListViewItem_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+            ((FabPartSwapOutSizesViewModel)DataContext).OnMouseEnterListViewItemCommand.Execute(sender);
+        }
+
+        private void ExpanderHeader_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+            ((FabPartSwapOutSizesViewModel)DataContext).OnMouseEnterExpanderCommand.Execute(sender);
+        }
+
+        private void TextBox_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            ((FabPartSwapOutSizesViewModel)DataContext).OnTextBoxKeyDownCommand.Execute(sender);
+        }
+
         /// <summary>
         /// Stretch the content presenter that hosts the cell's border.
         /// </summary>
