@@ -1,0 +1,148 @@
+using System.Collections.Generic;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Fabrication;
+using Autodesk.Revit.UI;
+using Xunit;
+
+namespace FabricationPartBrowser.Tests
+{
+    /// <summary>
+    /// The entry points the pane's controls call, from the control to what the host is asked.
+    /// </summary>
+    public class OperationTests
+    {
+        [Fact]
+        public void EnterKeyPlacesTheButtonsPartInTheHostsIdleStep()
+        {
+            using (TestHost host = new TestHost())
+            {
+                FabPartOperation.OnButtonCodeEnterKeyDown(host.Button(0, 1));
+                Assert.Empty(host.Requests.PlacedParts);
+
+                host.UIApp.Idle();
+
+                PlacedFabricationPart part = Assert.Single(host.Requests.PlacedParts);
+                Assert.Equal(TestHost.ServiceId, part.ServiceId);
+                Assert.Equal(0, part.GroupIndex);
+                Assert.Equal(1, part.ButtonIndex);
+            }
+        }
+
+        [Fact]
+        public void NothingIsRaisedWithoutACurrentDocumentOrWherePlacingIsNotAllowed()
+        {
+            using (TestHost host = new TestHost())
+            {
+                GlobalInfo.CurrentDoc = null;
+                FabPartOperation.OnButtonCodeEnterKeyDown(host.Button(0, 0));
+                host.UIApp.Idle();
+                Assert.Empty(host.Requests.PlacedParts);
+
+                Document noConfiguration = host.NewDocument("No configuration", false, false);
+                host.UIApp.ActivateView(new View(noConfiguration, "Level 1"));
+                FabPartOperation.OnButtonCodeEnterKeyDown(host.Button(0, 0));
+                host.UIApp.Idle();
+                Assert.Empty(UIFabricationUtils.GetRequests(noConfiguration).PlacedParts);
+                Assert.Empty(host.Requests.PlacedParts);
+            }
+        }
+
+        [Fact]
+        public void DroppingAButtonOnTheCanvasPlacesItsPart()
+        {
+            using (TestHost host = new TestHost())
+            {
+                UIApplication.DoDragDrop(host.Button(1, 0), new PlaceFabPartTypeDropHandler());
+
+                Assert.True(host.UIApp.DropOnView(host.View));
+                PlacedFabricationPart part = Assert.Single(host.Requests.PlacedParts);
+                Assert.Equal(new[] { TestHost.ServiceId, 1, 0 }, new[] { part.ServiceId, part.GroupIndex, part.ButtonIndex });
+            }
+        }
+
+        [Fact]
+        public void TheDropHandlerRefusesFamilyDocumentsOtherDocumentsAndDocumentsWherePlacingIsNotAllowed()
+        {
+            using (TestHost host = new TestHost())
+            {
+                Document family = host.NewDocument("Family", true, false);
+                UIApplication.DoDragDrop(host.Button(0, 0), new PlaceFabPartTypeDropHandler());
+                Assert.False(host.UIApp.DropOnView(new View(family, "Family view")));
+
+                Document other = host.NewDocument("Other", false, true);
+                UIApplication.DoDragDrop(host.Button(0, 0), new PlaceFabPartTypeDropHandler());
+                Assert.False(host.UIApp.DropOnView(new View(other, "Other view")));
+                Assert.Empty(UIFabricationUtils.GetRequests(other).PlacedParts);
+
+                Document noConfiguration = host.NewDocument("No configuration", false, false);
+                View view = new View(noConfiguration, "Level 1");
+                host.UIApp.ActivateView(view);
+                UIApplication.DoDragDrop(host.Button(0, 0), new PlaceFabPartTypeDropHandler());
+                Assert.False(host.UIApp.DropOnView(view));
+                Assert.Empty(UIFabricationUtils.GetRequests(noConfiguration).PlacedParts);
+            }
+        }
+
+        [Fact]
+        public void RouteAndFillTickUntickAndHoverReachTheHostAsAddRemoveAndHighlight()
+        {
+            using (TestHost host = new TestHost())
+            {
+                FabPartOperation.OnRouteFillTickPartType(41);
+                FabPartOperation.OnRouteFillUntickPartType(42);
+                FabPartOperation.OnRouteFillPartTypeSelectionChanged(43);
+
+                Assert.Equal(new[] { 41 }, host.Requests.RouteFillAddedPartTypes);
+                Assert.Equal(new[] { 42 }, host.Requests.RouteFillRemovedPartTypes);
+                Assert.Equal(43, host.Requests.RouteFillHighlightedPartType);
+
+                FabPartOperation.OnRouteAndFillMouseLeave();
+                Assert.Equal(-1, host.Requests.RouteFillHighlightedPartType);
+            }
+        }
+
+        [Fact]
+        public void ServiceSwapOutChoicesReachTheHost()
+        {
+            using (TestHost host = new TestHost())
+            {
+                FabPartOperation.OnServiceSwapOutServiceChange(TestHost.ServiceId);
+                FabPartOperation.OnServiceSwapOutServiceGroupChange(1);
+                Dictionary<ElementId, ElementId> fittings = new Dictionary<ElementId, ElementId> { { new ElementId(7), new ElementId(8) } };
+                FabPartOperation.OnServiceSwapOutPartTypeMappingsChange(fittings);
+                HashSet<FabricationPartSizeMap> sizes = new HashSet<FabricationPartSizeMap> { new FabricationPartSizeMap("6\"", 0.5, 0.0, false, ConnectorProfileType.Round, TestHost.ServiceId) };
+                FabPartOperation.OnServiceSwapOutSizeMappingsChange(sizes);
+
+                Assert.Equal(TestHost.ServiceId, host.Requests.SwapOutServiceId);
+                Assert.Equal(1, host.Requests.SwapOutGroupIndex);
+                Assert.Equal(new ElementId(8), host.Requests.SwapOutPartTypeMappings[new ElementId(7)]);
+                Assert.Same(sizes, host.Requests.SwapOutSizeMappings);
+            }
+        }
+
+        [Fact]
+        public void AHoverReachesTheHostOnceAndARepeatOfItDoesNot()
+        {
+            using (TestHost host = new TestHost())
+            {
+                FabPartOperation.OnServiceSwapOutServiceMouseOver(TestHost.ServiceId);
+                FabPartOperation.OnServiceSwapOutServiceMouseOver(TestHost.ServiceId);
+                FabPartOperation.OnServiceSwapOutPartTypeMouseOver(TestHost.ServiceId);
+                FabPartOperation.OnServiceSwapOutPartTypeMouseOver(TestHost.ServiceId);
+
+                Assert.Equal(new[] { "service 1", "part type 1" }, host.Requests.Hovers);
+            }
+        }
+
+        [Fact]
+        public void TheRoutingToggleRestartsRoutingInTheCurrentDocument()
+        {
+            using (TestHost host = new TestHost())
+            {
+                FabPartOperation.RestartMultiPointRoute();
+
+                Assert.Equal(1, host.Requests.RouteRestarts);
+            }
+        }
+    }
+}
