@@ -10,10 +10,11 @@ namespace FabricationPartBrowser.Tests
         {
             MouseOverInfo info = new MouseOverInfo();
 
+            Assert.True(info.NeedsUpdatePartType(3));
+            Assert.False(info.NeedsUpdatePartType(3));
             Assert.True(info.NeedsUpdate(3));
             Assert.False(info.NeedsUpdate(3));
             Assert.True(info.NeedsUpdatePartType(3));
-            Assert.False(info.NeedsUpdatePartType(3));
             Assert.True(info.NeedsUpdate(3, ConnectorProfileType.Round));
             Assert.False(info.NeedsUpdate(3, ConnectorProfileType.Round));
             Assert.True(info.NeedsUpdate(3, ConnectorProfileType.Oval));
