@@ -255,12 +255,17 @@ namespace Autodesk.Revit.DB
             {
                 m_document.EndFrame(true);
                 m_status = TransactionStatus.Committed;
-                if (m_document.Application != null)
-                {
-                    m_document.Application.OnDocumentChanged(m_document);
-                }
+                OnCommitted();
             }
             return m_status;
+        }
+
+        protected virtual void OnCommitted()
+        {
+            if (m_document.Application != null)
+            {
+                m_document.Application.OnDocumentChanged(m_document);
+            }
         }
 
         public TransactionStatus RollBack()
@@ -300,46 +305,17 @@ namespace Autodesk.Revit.DB
     /// <summary>
     /// A part of the open transaction that can be rolled back on its own.
     /// </summary>
-    public class SubTransaction : IDisposable
+    public class SubTransaction : Transaction
     {
-        private readonly Document m_document;
-        private TransactionStatus m_status = TransactionStatus.Uninitialized;
-
-        public SubTransaction(Document document)
+        public SubTransaction(Document document) : base(document, null)
         {
-            m_document = document;
         }
 
-        public TransactionStatus Start()
+        /// <summary>
+        /// The enclosing transaction still decides whether the change is kept.
+        /// </summary>
+        protected override void OnCommitted()
         {
-            m_document.BeginFrame();
-            m_status = TransactionStatus.Started;
-            return m_status;
-        }
-
-        public TransactionStatus Commit()
-        {
-            if (m_status == TransactionStatus.Started)
-            {
-                m_document.EndFrame(true);
-                m_status = TransactionStatus.Committed;
-            }
-            return m_status;
-        }
-
-        public TransactionStatus RollBack()
-        {
-            if (m_status == TransactionStatus.Started)
-            {
-                m_document.EndFrame(false);
-                m_status = TransactionStatus.RolledBack;
-            }
-            return m_status;
-        }
-
-        public void Dispose()
-        {
-            RollBack();
         }
     }
 
