@@ -65,10 +65,6 @@ namespace FabricationPartBrowser.Tests
         {
             using (TestHost host = new TestHost())
             {
-                Document family = host.NewDocument("Family", true, false);
-                UIApplication.DoDragDrop(host.Button(0, 0), new PlaceFabPartTypeDropHandler());
-                Assert.False(host.UIApp.DropOnView(new View(family, "Family view")));
-
                 Document other = host.NewDocument("Other", false, true);
                 UIApplication.DoDragDrop(host.Button(0, 0), new PlaceFabPartTypeDropHandler());
                 Assert.False(host.UIApp.DropOnView(new View(other, "Other view")));
@@ -80,6 +76,12 @@ namespace FabricationPartBrowser.Tests
                 UIApplication.DoDragDrop(host.Button(0, 0), new PlaceFabPartTypeDropHandler());
                 Assert.False(host.UIApp.DropOnView(view));
                 Assert.Empty(UIFabricationUtils.GetRequests(noConfiguration).PlacedParts);
+
+                // The family document is the browser's own here, so only its kind refuses the drop.
+                View familyView = new View(host.NewDocument("Family", true, false), "Family view");
+                host.UIApp.ActivateView(familyView);
+                UIApplication.DoDragDrop(host.Button(0, 0), new PlaceFabPartTypeDropHandler());
+                Assert.False(host.UIApp.DropOnView(familyView));
             }
         }
 
