@@ -77,7 +77,7 @@ namespace FabricationPartBrowser.Tests
                 Assert.False(host.UIApp.DropOnView(view));
                 Assert.Empty(UIFabricationUtils.GetRequests(noConfiguration).PlacedParts);
 
-                // The family document is the browser's own here, so only its kind refuses the drop.
+                // The family document is the browser's own here, so the drop is refused for its kind first.
                 View familyView = new View(host.NewDocument("Family", true, false), "Family view");
                 host.UIApp.ActivateView(familyView);
                 UIApplication.DoDragDrop(host.Button(0, 0), new PlaceFabPartTypeDropHandler());
