@@ -90,6 +90,8 @@ namespace FabricationPartBrowser
             Document doc = GlobalInfo.CurrentDoc;
             bool forceUpdate = null != doc && GlobalInfo.IsFabConfigChanged(doc);
             s_Pane.OnDockableFrameVisibilityChanged(doc, forceUpdate);
+            // The page may be new, so it is told the current mode, which Idling passes only on a change.
+            s_Pane.EnableBrowserPage(GlobalInfo.IsValidJournalingMode());
             if (forceUpdate)
             {
                 GlobalInfo.MarkFabConfigChanged(doc, false);

@@ -18,6 +18,7 @@ namespace FabricationPartBrowser
         private bool m_initialized;
         internal ObservableCollection<FabricationService> m_fabServices;
         private Document m_doc;
+        private Point m_dragStartPoint;
 
         /// <summary>
         /// User control display or not .
@@ -404,6 +405,28 @@ namespace FabricationPartBrowser
                 {
                     FabPartOperation.OnButtonCodeMouseLeftButtonUp(svcBtn.fabServiceButton);
                 }
+            }
+        }
+
+        private void ListBoxItem_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            m_dragStartPoint = e.GetPosition(this);
+        }
+
+        private void ListBoxItem_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (!m_initialized || e.LeftButton != MouseButtonState.Pressed) return;
+            // A move shorter than the system's drag distance is still a click.
+            Vector moved = e.GetPosition(this) - m_dragStartPoint;
+            if (Math.Abs(moved.X) < SystemParameters.MinimumHorizontalDragDistance &&
+                Math.Abs(moved.Y) < SystemParameters.MinimumVerticalDragDistance) return;
+
+            var lbi = sender as ListBoxItem;
+            if (lbi == null) return;
+            var svcBtn = lbi.Content as Fabrication.ServiceButton;
+            if (svcBtn != null)
+            {
+                FabPartOperation.OnDropFabPartToCanvas(svcBtn.fabServiceButton);
             }
         }
 
