@@ -1,4 +1,5 @@
 using System;
+using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Xunit;
 
@@ -45,6 +46,23 @@ namespace FabricationPartBrowser.Tests
                 host.UIApp.Idle();
                 Assert.Equal(1, next.Runs);
                 handler.Destroy();
+            }
+        }
+
+        [Fact]
+        public void ThePoolTakesRequestsInAProjectWithoutAConfigurationButNotInAFamilyDocument()
+        {
+            using (TestHost host = new TestHost())
+            {
+                // The settings dialog is where a project's first configuration is chosen.
+                host.UIApp.ActivateView(new View(host.NewDocument("No configuration", false, false), "Level 1"));
+                Worker settings = new Worker();
+                Assert.True(FabPartBrowserExternalEventHandlerManager.Instance.RaiseEvent(settings));
+                host.UIApp.Idle();
+                Assert.Equal(1, settings.Runs);
+
+                host.UIApp.ActivateView(new View(host.NewDocument("Family", true, false), "Family view"));
+                Assert.False(FabPartBrowserExternalEventHandlerManager.Instance.RaiseEvent(new Worker()));
             }
         }
 

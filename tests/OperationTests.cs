@@ -38,11 +38,11 @@ namespace FabricationPartBrowser.Tests
                 host.UIApp.Idle();
                 Assert.Empty(host.Requests.PlacedParts);
 
-                Document noConfiguration = host.NewDocument("No configuration", false, false);
-                host.UIApp.ActivateView(new View(noConfiguration, "Level 1"));
+                Document family = host.NewDocument("Family", true, false);
+                host.UIApp.ActivateView(new View(family, "Family view"));
                 FabPartOperation.OnButtonCodeEnterKeyDown(host.Button(0, 0));
                 host.UIApp.Idle();
-                Assert.Empty(UIFabricationUtils.GetRequests(noConfiguration).PlacedParts);
+                Assert.Empty(UIFabricationUtils.GetRequests(family).PlacedParts);
                 Assert.Empty(host.Requests.PlacedParts);
             }
         }
@@ -70,18 +70,18 @@ namespace FabricationPartBrowser.Tests
                 Assert.False(host.UIApp.DropOnView(new View(other, "Other view")));
                 Assert.Empty(UIFabricationUtils.GetRequests(other).PlacedParts);
 
-                Document noConfiguration = host.NewDocument("No configuration", false, false);
-                View view = new View(noConfiguration, "Level 1");
-                host.UIApp.ActivateView(view);
-                UIApplication.DoDragDrop(host.Button(0, 0), new PlaceFabPartTypeDropHandler());
-                Assert.False(host.UIApp.DropOnView(view));
-                Assert.Empty(UIFabricationUtils.GetRequests(noConfiguration).PlacedParts);
-
                 // The family document is the browser's own here, so the drop is refused for its kind first.
                 View familyView = new View(host.NewDocument("Family", true, false), "Family view");
                 host.UIApp.ActivateView(familyView);
                 UIApplication.DoDragDrop(host.Button(0, 0), new PlaceFabPartTypeDropHandler());
                 Assert.False(host.UIApp.DropOnView(familyView));
+
+                // A closed project document left current is one where placing is not allowed.
+                host.UIApp.ActivateView(host.View);
+                host.UIApp.CloseDocument(host.Doc);
+                UIApplication.DoDragDrop(host.Button(0, 0), new PlaceFabPartTypeDropHandler());
+                Assert.False(host.UIApp.DropOnView(host.View));
+                Assert.Empty(host.Requests.PlacedParts);
             }
         }
 

@@ -671,10 +671,16 @@ namespace Autodesk.Revit.UI
     }
 
     /// <summary>
-    /// The stand-in shows no dialog: the user closes it without choosing.
+    /// The stand-in shows no dialog: it answers what the host side set for the next dialog, or
+    /// Close, as when the user closes it without choosing.
     /// </summary>
     public class TaskDialog
     {
+        /// <summary>
+        /// Host side: the user's answer to the next dialog shown; each Show takes it and leaves Close.
+        /// </summary>
+        public static TaskDialogResult NextResult { get; set; } = TaskDialogResult.Close;
+
         public TaskDialog(string title)
         {
             Title = title;
@@ -693,7 +699,9 @@ namespace Autodesk.Revit.UI
 
         public TaskDialogResult Show()
         {
-            return TaskDialogResult.Close;
+            TaskDialogResult result = NextResult;
+            NextResult = TaskDialogResult.Close;
+            return result;
         }
     }
 
@@ -704,20 +712,34 @@ namespace Autodesk.Revit.UI
     }
 
     /// <summary>
-    /// The stand-in shows no dialog: the user cancels it.
+    /// The stand-in shows no dialog: it answers what the host side set for the next dialog, or
+    /// Canceled with the original colour, as when the user cancels it.
     /// </summary>
     public class ColorSelectionDialog
     {
+        private Color m_selectedColor;
+
+        /// <summary>
+        /// Host side: the user's answer to the next dialog shown and the colour chosen in it; each
+        /// Show takes them and leaves Canceled and no colour.
+        /// </summary>
+        public static ItemSelectionDialogResult NextResult { get; set; } = ItemSelectionDialogResult.Canceled;
+        public static Color NextSelectedColor { get; set; }
+
         public Color OriginalColor { get; set; }
 
         public Color SelectedColor
         {
-            get { return OriginalColor; }
+            get { return m_selectedColor ?? OriginalColor; }
         }
 
         public ItemSelectionDialogResult Show()
         {
-            return ItemSelectionDialogResult.Canceled;
+            ItemSelectionDialogResult result = NextResult;
+            m_selectedColor = NextSelectedColor;
+            NextResult = ItemSelectionDialogResult.Canceled;
+            NextSelectedColor = null;
+            return result;
         }
     }
 }

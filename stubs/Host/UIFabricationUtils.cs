@@ -80,12 +80,12 @@ namespace Autodesk.Revit.UI
         }
 
         /// <summary>
-        /// Parts can be placed in a project document with a fabrication configuration.
+        /// The browser may ask the host in an open project document, with a configuration or
+        /// without one (its settings are where one is chosen); family documents are refused.
         /// </summary>
         public static bool IsAllowedToPlacePart(Document document)
         {
-            FabricationConfiguration configuration = FabricationConfiguration.GetFabricationConfiguration(document);
-            return configuration != null && configuration.HasValidConfiguration();
+            return document.IsValidObject && !document.IsFamilyDocument;
         }
 
         public static void PlaceFabricationPart(Document document, FabricationServiceButton button)
