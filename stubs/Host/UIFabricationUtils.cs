@@ -81,7 +81,7 @@ namespace Autodesk.Revit.UI
 
         /// <summary>
         /// The browser may ask the host in an open project document, with a configuration or
-        /// without one (its settings are where one is chosen); family documents are refused.
+        /// without one (its settings are where one is chosen); family and closed documents are refused.
         /// </summary>
         public static bool IsAllowedToPlacePart(Document document)
         {
