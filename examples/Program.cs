@@ -41,9 +41,13 @@ class Program
         uiApp.ActivateView(view);
         FabricationRequests requests = UIFabricationUtils.GetRequests(doc);
 
-        // Enter on the selected button of the list.
+        // Enter on the selected button of the list: the request that
+        // FabPartOperation.OnButtonCodeEnterKeyDown raises once takeoff is allowed, which reads a
+        // WPF type and so cannot run here.
         FabricationServiceButton straightButton = fabCfg.GetService(supply.ServiceId).GetButton(straights, 0);
-        FabPartOperation.OnButtonCodeEnterKeyDown(straightButton);
+        EnterKeyDownSelectFabPartTypeEventHandler enterKey = new EnterKeyDownSelectFabPartTypeEventHandler();
+        enterKey.FabServiceButton = straightButton;
+        FabPartBrowserExternalEventHandlerManager.Instance.RaiseEvent(enterKey);
         uiApp.Idle();
         Console.WriteLine("Enter key placed: " + requests.PlacedParts[0]);
 

@@ -50,10 +50,13 @@ namespace FabricationPartBrowser.Tests
         }
 
         [Fact]
-        public void ThePoolTakesRequestsInAProjectWithoutAConfigurationButNotInAFamilyDocument()
+        public void ThePoolTakesRequestsInAProjectWithoutAConfigurationButNotWithoutACurrentDocumentOrInAFamilyDocument()
         {
             using (TestHost host = new TestHost())
             {
+                GlobalInfo.CurrentDoc = null;
+                Assert.False(FabPartBrowserExternalEventHandlerManager.Instance.RaiseEvent(new Worker()));
+
                 // The settings dialog is where a project's first configuration is chosen.
                 host.UIApp.ActivateView(new View(host.NewDocument("No configuration", false, false), "Level 1"));
                 Worker settings = new Worker();

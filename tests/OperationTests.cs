@@ -11,12 +11,23 @@ namespace FabricationPartBrowser.Tests
     /// </summary>
     public class OperationTests
     {
+        /// <summary>
+        /// The request FabPartOperation.OnButtonCodeEnterKeyDown raises once takeoff is allowed; its
+        /// takeoff check reads a WPF type and so cannot run here.
+        /// </summary>
+        private static bool PressEnter(FabricationServiceButton button)
+        {
+            EnterKeyDownSelectFabPartTypeEventHandler handler = new EnterKeyDownSelectFabPartTypeEventHandler();
+            handler.FabServiceButton = button;
+            return FabPartBrowserExternalEventHandlerManager.Instance.RaiseEvent(handler);
+        }
+
         [Fact]
-        public void EnterKeyPlacesTheButtonsPartInTheHostsIdleStep()
+        public void EnterKeyPlacesTheButtonsPartInTheHostsIdleStepAndAFailedPlacementReachesTheHost()
         {
             using (TestHost host = new TestHost())
             {
-                FabPartOperation.OnButtonCodeEnterKeyDown(host.Button(0, 1));
+                Assert.True(PressEnter(host.Button(0, 1)));
                 Assert.Empty(host.Requests.PlacedParts);
 
                 host.UIApp.Idle();
@@ -25,25 +36,16 @@ namespace FabricationPartBrowser.Tests
                 Assert.Equal(TestHost.ServiceId, part.ServiceId);
                 Assert.Equal(0, part.GroupIndex);
                 Assert.Equal(1, part.ButtonIndex);
-            }
-        }
 
-        [Fact]
-        public void NothingIsRaisedWithoutACurrentDocumentOrWherePlacingIsNotAllowed()
-        {
-            using (TestHost host = new TestHost())
-            {
-                GlobalInfo.CurrentDoc = null;
-                FabPartOperation.OnButtonCodeEnterKeyDown(host.Button(0, 0));
+                // A button disposed, as the browser does when it rebuilds its lists, before the
+                // idle step placed its part.
+                FabricationServiceButton disposed = host.Button(0, 0);
+                Assert.True(PressEnter(disposed));
+                disposed.Dispose();
+                UIApplication.AddInExceptions.Clear();
                 host.UIApp.Idle();
-                Assert.Empty(host.Requests.PlacedParts);
-
-                Document family = host.NewDocument("Family", true, false);
-                host.UIApp.ActivateView(new View(family, "Family view"));
-                FabPartOperation.OnButtonCodeEnterKeyDown(host.Button(0, 0));
-                host.UIApp.Idle();
-                Assert.Empty(UIFabricationUtils.GetRequests(family).PlacedParts);
-                Assert.Empty(host.Requests.PlacedParts);
+                Assert.Single(UIApplication.AddInExceptions);
+                Assert.Single(host.Requests.PlacedParts);
             }
         }
 

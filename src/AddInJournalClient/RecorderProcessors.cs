@@ -13,7 +13,8 @@ namespace AddInJournalClient
     public class WPFIgnoreComboBox : WPFJournalControl
     {
         /// <summary>
-        /// Records the selected index on each selection change, and replays it through Select.
+        /// Records the selected index on each selection change in a valid journaling mode, and
+        /// replays it through Select.
         /// </summary>
         public override void AddEventHandlers()
         {
@@ -41,8 +42,10 @@ namespace AddInJournalClient
                 if (senderIDOrName == "tempcbname")
                     return;
 
-                // Unlike the other two recorders, there is no IsValidJournalingMode check here.
-                Record("Select", ignoreComboCtrl.SelectedIndex);
+                if (GlobalInfo.IsValidJournalingMode())
+                {
+                    Record("Select", ignoreComboCtrl.SelectedIndex);
+                }
             }
             catch (Exception ex)
             {
@@ -188,8 +191,8 @@ namespace AddInJournalClient
             }
             int index = LocateGroup(groupIndex, groupName);
 
-            // Only negative results are skipped. Any other result is used directly to index Items.
-            if (index >= 0)
+            // Negative results, and indexes past the last item, are skipped.
+            if (index >= 0 && index < serviceGroupBox.Items.Count)
             {
                 var item = serviceGroupBox.Items[index];
                 Fabrication.ServiceGroup item1 = item as Fabrication.ServiceGroup;
@@ -211,7 +214,7 @@ namespace AddInJournalClient
                 return;
             }
             int index = LocateGroup(groupIndex, groupName);
-            if (index >= 0)
+            if (index >= 0 && index < serviceGroupBox.Items.Count)
             {
                 var item = serviceGroupBox.Items[index];
                 Fabrication.ServiceGroup item1 = item as Fabrication.ServiceGroup;

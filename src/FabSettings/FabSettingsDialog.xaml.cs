@@ -110,7 +110,7 @@ namespace FabSettings
 
             // window style value
             int maximizeboxStyle = 0x10000;
-            int disableResizeStyle = 0x20000;
+            int disableResizeStyle = 0x40000;
 
             UInt32 SWP_NOSIZE = 0x0001;
             UInt32 SWP_NOMOVE = 0x0002;

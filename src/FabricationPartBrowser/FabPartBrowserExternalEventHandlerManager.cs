@@ -118,12 +118,16 @@ namespace FabricationPartBrowser
 
         private FabPartBrowserExternalEventHandler FindUsableHandler()
         {
-            // Only the next slot in turn is considered. If it is still busy, the request is
-            // refused instead of searching the rest of the pool.
-            int index = (m_curIndex + 1) % HandlerPoolCount;
-            if (!m_pool[index].InUsing)
+            // The slots are checked in turn from the next one, passing over busy ones, so a
+            // request is refused only when every handler is busy.
+            for (int i = 0; i < HandlerPoolCount; i++)
             {
-                return m_pool[index];
+                int index = (m_curIndex + 1) % HandlerPoolCount;
+                if (!m_pool[index].InUsing)
+                {
+                    return m_pool[index];
+                }
+                m_curIndex = index;
             }
 
             return null;

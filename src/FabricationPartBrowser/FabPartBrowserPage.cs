@@ -42,11 +42,16 @@ namespace FabricationPartBrowser
             }
             if (forceUpdate)
             {
-                // A forced update closes every overlay pane and shows the part browser again, so
-                // no pane keeps showing state built for the previous document.
+                // A forced update closes every open overlay pane and shows the part browser again,
+                // so no pane keeps showing state built for the previous document. A swap-out pane
+                // is closed only while one is open, since closing restores the Reset Exclusions
+                // visibility that opening it saved.
                 CloseRouteAndFillPane();
-                CloseServiceSwapOutPane();
-                CloseSizeSwapOutPane();
+                if (FabPartUtility.IsSwapOutMode)
+                {
+                    CloseServiceSwapOutPane();
+                    CloseSizeSwapOutPane();
+                }
             }
         }
 

@@ -16,7 +16,7 @@ namespace FabricationPartBrowser
     public partial class FabPartBrowserUserControl : UserControl
     {
         private bool m_initialized;
-        internal ObservableCollection<FabricationService> m_fabServices;
+        internal ObservableCollection<FabricationService> m_fabServices = new ObservableCollection<FabricationService>();
         private Document m_doc;
         private Point m_dragStartPoint;
 
@@ -391,9 +391,9 @@ namespace FabricationPartBrowser
         {
             if (!m_initialized) return;
             var mousePosition = e.GetPosition(sender as UIElement);
-            // A null hit test means the release point is outside this control, so a drag that ends
+            // A null hit test means the release point is outside the item, so a drag that ends
             // off the item does not place a part.
-            var hitTestResult = VisualTreeHelper.HitTest(this, mousePosition);
+            var hitTestResult = VisualTreeHelper.HitTest(sender as UIElement, mousePosition);
             if (hitTestResult == null)
                 return;
 
@@ -516,6 +516,10 @@ namespace FabricationPartBrowser
             // Disabled while items are cleared and re-added, then restored to the prior state at
             // the end.
             ServiceGroupComboBox.IsEnabled = false;
+            foreach (Fabrication.ServiceGroup grp in ServiceGroupComboBox.Items)
+            {
+                grp.CleanUp();
+            }
             ServiceGroupComboBox.Items.Clear();
 
             var fabService = GetServiceById(serviceId);

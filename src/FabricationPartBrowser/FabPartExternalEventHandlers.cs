@@ -158,13 +158,12 @@ namespace FabricationPartBrowser
 
                 Worker.Execute(app);
             }
-            catch (Exception)
+            finally
             {
+                // Cleared after every run, whether the worker returned or threw, which frees the
+                // handler for the next RaiseEvent. What a worker throws goes on to the host.
+                Worker = null;
             }
-
-            // Cleared after every run, whether the worker returned or threw, which frees the
-            // handler for the next RaiseEvent.
-            Worker = null;
         }
 
         public string GetName()

@@ -33,7 +33,7 @@ namespace FabricationPartBrowser
                 return;
             }
 
-            if(!UIFabricationUtils.IsAllowedToPlacePart(doc))
+            if(!Fabrication.ServiceButton.CanTakeoff || !UIFabricationUtils.IsAllowedToPlacePart(doc))
             {
                 return;
             }

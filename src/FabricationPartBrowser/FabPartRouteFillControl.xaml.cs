@@ -30,6 +30,7 @@ namespace FabricationPartBrowser
         int m_numberOfSolutions;
         double m_col0Width;
         double m_col1Width;
+        bool m_watchingCol0Width;
         /// <summary>
         /// Rows are added each time a container fires Loaded and are removed only by CleanUp.
         /// </summary>
@@ -258,7 +259,9 @@ namespace FabricationPartBrowser
                     CheckBox chkBox = FabPartUtility.FindFirstElementInVisualTree<CheckBox>(lvli);
                     if (null != chkBox)
                     {
-                        string name = chkBox.Name;
+                        // The part before any earlier suffix is kept, so a row loaded again
+                        // still gets one suffix.
+                        string name = chkBox.Name.Split('_')[0];
                         name += "_" + info.TypeId;
                         // This gives each row's checkbox a distinct name, for example
                         // "partInUse_42" for type 42.
@@ -349,6 +352,13 @@ namespace FabricationPartBrowser
             {
                 return;
             }
+
+            // Loaded comes again each time the panel is shown; column 0 is watched only once.
+            if (m_watchingCol0Width)
+            {
+                return;
+            }
+            m_watchingCol0Width = true;
 
             GridViewColumn col0 = view.Columns[0];
             GridViewColumn col1 = view.Columns[1];

@@ -111,6 +111,13 @@ namespace FabricationPartBrowser
                 return;
             }
 
+            // Loaded comes again each time the list is shown; column 0 is watched only once.
+            if (m_watchingCol0Width)
+            {
+                return;
+            }
+            m_watchingCol0Width = true;
+
             var col0 = gridView.Columns[0];
             var col1 = gridView.Columns[1];
             ((INotifyPropertyChanged)col0).PropertyChanged += (s, args) =>
@@ -137,5 +144,6 @@ namespace FabricationPartBrowser
 
         private double m_col0Width;
         private double m_col1Width;
+        private bool m_watchingCol0Width;
     }
 }

@@ -248,8 +248,8 @@ namespace Autodesk.Revit.UI
         public IList<RevitCommandId> PostedCommands { get; } = new List<RevitCommandId>();
 
         /// <summary>
-        /// Host side: what add-in event handlers threw. The host calls each handler on its own and
-        /// goes on after one throws.
+        /// Host side: what add-in event handlers and external event handlers threw. The host calls
+        /// each handler on its own and goes on after one throws.
         /// </summary>
         public static IList<Exception> AddInExceptions { get; } = new List<Exception>();
 
@@ -304,7 +304,14 @@ namespace Autodesk.Revit.UI
             Raise(Idling, this, new IdlingEventArgs());
             foreach (ExternalEvent externalEvent in ExternalEvent.TakePending())
             {
-                externalEvent.Handler.Execute(this);
+                try
+                {
+                    externalEvent.Handler.Execute(this);
+                }
+                catch (Exception ex)
+                {
+                    AddInExceptions.Add(ex);
+                }
             }
         }
 

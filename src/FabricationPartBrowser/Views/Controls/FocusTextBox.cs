@@ -101,8 +101,10 @@ namespace FabricationPartBrowser.Views.Controls
             }
             else if (e.ClickCount == 2)
             {
-                // Keyboard focus and double click - select all text.
+                // Keyboard focus and double click - select all text. Handling the event stops the
+                // base class from selecting only the word under the mouse.
                 textBox.SelectAll();
+                e.Handled = true;
             }
         }
 
