@@ -194,11 +194,10 @@ namespace AddInJournalClient
             // Negative results, and indexes past the last item, are skipped.
             if (index >= 0 && index < serviceGroupBox.Items.Count)
             {
-                var item = serviceGroupBox.Items[index];
-                Fabrication.ServiceGroup item1 = item as Fabrication.ServiceGroup;
+                Fabrication.ServiceGroup serviceGroup = serviceGroupBox.Items[index] as Fabrication.ServiceGroup;
                 // Goes through IsGroupExcluded, which writes the exclusion straight to the group's
                 // service.
-                if (item1 != null) item1.IsGroupExcluded = true;
+                if (serviceGroup != null) serviceGroup.IsGroupExcluded = true;
             }
         }
 
@@ -216,9 +215,8 @@ namespace AddInJournalClient
             int index = LocateGroup(groupIndex, groupName);
             if (index >= 0 && index < serviceGroupBox.Items.Count)
             {
-                var item = serviceGroupBox.Items[index];
-                Fabrication.ServiceGroup item1 = item as Fabrication.ServiceGroup;
-                if (item1 != null) item1.IsGroupExcluded = false;
+                Fabrication.ServiceGroup serviceGroup = serviceGroupBox.Items[index] as Fabrication.ServiceGroup;
+                if (serviceGroup != null) serviceGroup.IsGroupExcluded = false;
             }
         }
 

@@ -60,8 +60,8 @@ namespace AddInJournalClient
                 if (null == cbi)
                     return;
 
-                Fabrication.ServiceGroup service = cbi.DataContext as Fabrication.ServiceGroup;
-                if (null == service)
+                Fabrication.ServiceGroup serviceGroup = cbi.DataContext as Fabrication.ServiceGroup;
+                if (null == serviceGroup)
                     return;
 
                 // Recording against the combo box rather than the check box ties the entry to a
@@ -76,7 +76,7 @@ namespace AddInJournalClient
                 {
                     // The group index is written as a string and the name goes with it, so replay
                     // has both values to match the row.
-                    Record(comboBox, "ExclusionCheck", new object[] { service.GroupIndex.ToString(), service.Name });
+                    Record(comboBox, "ExclusionCheck", new object[] { serviceGroup.GroupIndex.ToString(), serviceGroup.Name });
                 }
             }
             catch (Exception ex)
@@ -100,8 +100,8 @@ namespace AddInJournalClient
                 if (null == cbi)
                     return;
 
-                Fabrication.ServiceGroup service = cbi.DataContext as Fabrication.ServiceGroup;
-                if (null == service)
+                Fabrication.ServiceGroup serviceGroup = cbi.DataContext as Fabrication.ServiceGroup;
+                if (null == serviceGroup)
                     return;
 
                 FabricationPartBrowser.Views.Controls.ServiceGroupComboBox comboBox =
@@ -112,7 +112,7 @@ namespace AddInJournalClient
 
                 if (FabricationPartBrowser.GlobalInfo.IsValidJournalingMode())
                 {
-                    Record(comboBox, "ExclusionUncheck", new object[] { service.GroupIndex.ToString(), service.Name });
+                    Record(comboBox, "ExclusionUncheck", new object[] { serviceGroup.GroupIndex.ToString(), serviceGroup.Name });
                 }
             }
             catch (Exception ex)

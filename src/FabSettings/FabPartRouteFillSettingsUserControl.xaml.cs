@@ -55,16 +55,16 @@ namespace FabSettings
         }
         private void Plan_btnColorClick(object sender, System.Windows.RoutedEventArgs e)
         {
-            Autodesk.Revit.UI.ColorSelectionDialog ColorDialog = new Autodesk.Revit.UI.ColorSelectionDialog();
-            if (ColorDialog != null)
+            Autodesk.Revit.UI.ColorSelectionDialog colorDialog = new Autodesk.Revit.UI.ColorSelectionDialog();
+            if (colorDialog != null)
             {
-                ColorDialog.OriginalColor = PlanColor;
+                colorDialog.OriginalColor = PlanColor;
                 // Show is modal. Only a confirmed pick changes PlanColor; any other result leaves
                 // the previous color and its display untouched.
-                ItemSelectionDialogResult result = ColorDialog.Show();
+                ItemSelectionDialogResult result = colorDialog.Show();
                 if (result == ItemSelectionDialogResult.Confirmed)
                 {
-                    PlanColor = ColorDialog.SelectedColor;
+                    PlanColor = colorDialog.SelectedColor;
                     SetButtonColor(ColorButtonPlan, PlanColor);
                     SetPreviewColor(ColorRectPlan, PlanColor);
                 }

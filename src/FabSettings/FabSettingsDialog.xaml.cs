@@ -104,7 +104,7 @@ namespace FabSettings
         private void DisableMaxmizebox(bool isDisable)
         {
             // Window's handle
-            IntPtr m_hWnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
+            IntPtr hWnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
             // window style index
             int windowStyleIndex = -16;
 
@@ -117,7 +117,7 @@ namespace FabSettings
             UInt32 SWP_FRAMECHANGED = 0x0020;
 
             // -16 is GWL_STYLE, so this reads and writes the window's style bits.
-            int windowStyle = GetWindowLong(m_hWnd, windowStyleIndex);
+            int windowStyle = GetWindowLong(hWnd, windowStyleIndex);
 
             // True clears both style bits and false sets them. No other bits change.
             if (isDisable == true)
@@ -131,11 +131,11 @@ namespace FabSettings
                 windowStyle |= disableResizeStyle;
             }
 
-            SetWindowLong(m_hWnd, windowStyleIndex, windowStyle);
+            SetWindowLong(hWnd, windowStyleIndex, windowStyle);
             // A style change made through SetWindowLong does not reach the frame until
             // SWP_FRAMECHANGED is sent. SWP_NOSIZE and SWP_NOMOVE make the zero position and size
             // arguments ignored.
-            SetWindowPos(m_hWnd, IntPtr.Zero, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOMOVE | SWP_FRAMECHANGED);
+            SetWindowPos(hWnd, IntPtr.Zero, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOMOVE | SWP_FRAMECHANGED);
         }
 
         /// <summary>

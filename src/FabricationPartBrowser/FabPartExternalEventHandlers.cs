@@ -105,7 +105,7 @@ namespace FabricationPartBrowser
         }
 
         [Conditional("DEBUG")]
-        public void OneEventWorkerEnd()
+        public void OnEventWorkerEnd()
         {
             IExternalEventWorker worker = Worker;
             Debug.WriteLine("--Event worker end--");

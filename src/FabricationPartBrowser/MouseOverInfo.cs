@@ -18,7 +18,7 @@ namespace FabricationPartBrowser
         public int ServiceId { get; set; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public int PartTyped { get; set; }
+        public int PartTypeId { get; set; }
 
         public enum MouseOverType
         {
@@ -57,7 +57,7 @@ namespace FabricationPartBrowser
 
         private void SetPartType(int partTypeId)
         {
-            PartTyped = partTypeId;
+            PartTypeId = partTypeId;
             Type = MouseOverType.PartType;
         }
 
@@ -112,7 +112,7 @@ namespace FabricationPartBrowser
         public bool NeedsUpdatePartType(int partTypeId)
         {
             if (MouseOverType.PartType == Type &&
-                PartTyped == partTypeId)
+                PartTypeId == partTypeId)
             {
                 return false;
             }

@@ -471,15 +471,15 @@ namespace FabricationPartBrowser.ViewModels
             m_services.ForEach(service =>
                 {
                     var serviceAdded = false;
-                    var hasCondition = false;
+                    var straightFound = false;
                     var groupCount = service.GroupCount;
                     // Only the first straight button found in the service is checked. Its domain
                     // alone decides whether the service is listed, and a service with no straight
                     // button is never listed.
-                    for (var i = 0; !hasCondition && i < groupCount; ++i)
+                    for (var i = 0; !straightFound && i < groupCount; ++i)
                     {
                         var buttonCount = service.GetButtonCount(i);
-                        for (var j = 0; !hasCondition && j < buttonCount; ++j)
+                        for (var j = 0; !straightFound && j < buttonCount; ++j)
                         {
                             using (var button = service.GetButton(i, j))
                             {
@@ -489,7 +489,7 @@ namespace FabricationPartBrowser.ViewModels
                                     {
                                         serviceAdded = true;
                                     }
-                                    hasCondition = true;
+                                    straightFound = true;
                                 }
                             }
                         }
