@@ -80,7 +80,6 @@ namespace AddInJournalClient
 
                 if (FabricationPartBrowser.GlobalInfo.IsValidJournalingMode())
                 {
-                    object selectedItem = listBox.SelectedItem;
                     if (listBox.SelectedItems.Count == 0)
                     {
                         return;

@@ -202,7 +202,7 @@ namespace FabSettings
           mainDialog.CommonButtons = Autodesk.Revit.UI.TaskDialogCommonButtons.Close;
           mainDialog.MainIcon = Autodesk.Revit.UI.TaskDialogIcon.TaskDialogIconWarning;
           mainDialog.TitleAutoPrefix = false;
-          Autodesk.Revit.UI.TaskDialogResult tdRes = mainDialog.Show();
+          mainDialog.Show();
           // Setting index 0 raises this handler again, which takes the None branch and rebuilds
           // profiles and services. The return stops the rest of this call from running a second
           // time on the missing configuration.
@@ -340,7 +340,7 @@ namespace FabSettings
           mainDialog.CommonButtons = Autodesk.Revit.UI.TaskDialogCommonButtons.Close;
           mainDialog.MainIcon = Autodesk.Revit.UI.TaskDialogIcon.TaskDialogIconWarning;
           mainDialog.TitleAutoPrefix = false;
-          Autodesk.Revit.UI.TaskDialogResult tdRes = mainDialog.Show();
+          mainDialog.Show();
           return;
         }
 
@@ -400,7 +400,7 @@ namespace FabSettings
           mainDialog.MainInstruction = FabricationPartBrowser.Properties.Resources.StringProfileNotAvailableOnReload;
           mainDialog.TitleAutoPrefix = false;
           mainDialog.MainIcon = Autodesk.Revit.UI.TaskDialogIcon.TaskDialogIconWarning;
-          Autodesk.Revit.UI.TaskDialogResult tdRes = mainDialog.Show();
+          mainDialog.Show();
           subTrans.RollBack();
           return;
         }
@@ -413,7 +413,7 @@ namespace FabSettings
           mainDialog.MainInstruction = FabricationPartBrowser.Properties.Resources.StringFabricationDatabaseChangesForcedDisconnect;
           mainDialog.TitleAutoPrefix = false;
           mainDialog.MainIcon = Autodesk.Revit.UI.TaskDialogIcon.TaskDialogIconWarning;
-          Autodesk.Revit.UI.TaskDialogResult tdRes = mainDialog.Show();
+          mainDialog.Show();
         }
 
         // update fab config info dictionary: re-build loaded/unloaded services, re-init profiles combox, re-init loaded/unloaded services list
@@ -796,7 +796,7 @@ namespace FabSettings
           mainDialog.CommonButtons = Autodesk.Revit.UI.TaskDialogCommonButtons.Close;
           mainDialog.MainIcon = Autodesk.Revit.UI.TaskDialogIcon.TaskDialogIconWarning;
           mainDialog.TitleAutoPrefix = false;
-          Autodesk.Revit.UI.TaskDialogResult tdRes = mainDialog.Show();
+          mainDialog.Show();
           if (Autodesk.Revit.UI.UIFabricationUtils.IsFabConfigConnectedToSource(m_fabCfg.Document))
           {
             Autodesk.Revit.UI.UIFabricationUtils.RebuildLoadedDatabase(m_fabCfg.Document);
@@ -1157,10 +1157,9 @@ namespace FabSettings
           string itemName = FabConfigurations.SelectedItem.ToString();
           if (itemName != null && itemName.Contains(FabricationPartBrowser.Properties.Resources.StringNotFound))
           {
-            string temp = itemName;
-            int index = temp.IndexOf(FabricationPartBrowser.Properties.Resources.StringNotFound);
+            int index = itemName.IndexOf(FabricationPartBrowser.Properties.Resources.StringNotFound);
             if (index != -1)
-              configurationName = temp.Substring(0, index);
+              configurationName = itemName.Substring(0, index);
           }
         }
 

@@ -514,8 +514,7 @@ namespace Fabrication
                             {
                                 if (conditionBitmap != null)
                                 {
-                                    ImageSource condIS = FabPartUtility.ChangeBitmapToImageSource(conditionBitmap);
-                                    return condIS;
+                                    return FabPartUtility.ChangeBitmapToImageSource(conditionBitmap);
                                 }
                             }
                         }

@@ -77,7 +77,7 @@ namespace FabricationPartBrowser
 
             // The stored group index is matched against GroupIndex; an index not present falls
             // back to the first group.
-            var serviceGroupIndex = InitServiceGroupComboBox(serviceId, settings.serviceGroup.GroupIndex);
+            InitServiceGroupComboBox(serviceId, settings.serviceGroup.GroupIndex);
 
             var serviceGrpIndex = SelectedServiceGroupIndex;
             InitServiceGroupButtonListView(serviceId, serviceGrpIndex); 
@@ -357,10 +357,7 @@ namespace FabricationPartBrowser
                 int index = combobox.SelectedIndex;
                 if (index >= 0)
                 {
-                    var ss = combobox.SelectedItem as Fabrication.ServiceGroup;
-
-                    var myServiceId = serviceId;
-                    var myService = m_fabServices.FirstOrDefault(x => x.ServiceId == myServiceId);
+                    var myService = m_fabServices.FirstOrDefault(x => x.ServiceId == serviceId);
 
                     // create new ServiceGroup type and update settings.
                     var newServiceGroup = new Fabrication.ServiceGroup(myService, index);

@@ -100,21 +100,18 @@ namespace FabricationPartBrowser
         [Conditional("DEBUG")]
         public void OnEventWorkerBegin()
         {
-            IExternalEventWorker worker = Worker;
             Debug.WriteLine("--Event worker begin--");
         }
 
         [Conditional("DEBUG")]
         public void OnEventWorkerEnd()
         {
-            IExternalEventWorker worker = Worker;
             Debug.WriteLine("--Event worker end--");
         }
 
         [Conditional("DEBUG")]
         public void OnRaiseEventBegin()
         {
-            IExternalEventWorker worker = Worker;
             Debug.WriteLine("--Raise event begin--");
         }
 
